@@ -1,0 +1,58 @@
+// 替身（stand-in）：在 src/App.config 列出的每个特征节点、计算节点客户端终结点上启动替身节点。
+using FRS.CN;
+using FRS.FC;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.ServiceModel;
+using System.ServiceModel.Configuration;
+using System.Threading;
+
+namespace FRS.Stubs
+{
+    /// <summary>
+    /// 替身节点宿主
+    /// </summary>
+    public static class Nodes
+    {
+        /// <summary>
+        /// 按客户端终结点逐个启动替身节点
+        /// </summary>
+        public static List<ServiceHost> Start()
+        {
+            List<ServiceHost> hosts = new List<ServiceHost>();
+            ClientSection client = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");
+            foreach (ChannelEndpointElement endpoint in client.Endpoints)
+            {
+                ServiceHost host;
+                Type contract;
+                if (endpoint.Contract == typeof(IFCService).FullName)
+                {
+                    host = new ServiceHost(new FcNode());
+                    contract = typeof(IFCService);
+                }
+                else
+                {
+                    CnNode node = new CnNode();
+                    CnNode.All.Add(node);
+                    host = new ServiceHost(node);
+                    contract = typeof(ICNService);
+                }
+                host.AddServiceEndpoint(contract, new BasicHttpBinding(endpoint.BindingConfiguration), endpoint.Address);
+                host.Open();
+                hosts.Add(host);
+                Console.WriteLine(endpoint.Name + " 替身节点已启动：" + endpoint.Address);
+            }
+            return hosts;
+        }
+
+        /// <summary>
+        /// 启动替身节点，直到进程被结束
+        /// </summary>
+        public static void Main()
+        {
+            Start();
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
