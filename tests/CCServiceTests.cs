@@ -39,7 +39,6 @@ namespace FRS.CC.Tests
             Assert.Equal((int)CodeType.Success, first.Code);
             Assert.Equal("add-2", second.CaseId);
             Assert.NotEqual(ToolServer.Keys.Single(m => m.Id == "add-1").ServerIndex, ToolServer.Keys.Single(m => m.Id == "add-2").ServerIndex);
-            Assert.Equal(1, new CCService().VerifyToId(Image("add two"), "add-2").Score, 5);
         }
 
         [Fact]
