@@ -2,7 +2,6 @@
 using FRS.CN;
 using FRS.FC;
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
@@ -18,9 +17,8 @@ namespace FRS.Stubs
         /// <summary>
         /// 按客户端终结点逐个启动替身节点
         /// </summary>
-        public static List<ServiceHost> Start()
+        public static void Start()
         {
-            List<ServiceHost> hosts = new List<ServiceHost>();
             ClientSection client = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");
             foreach (ChannelEndpointElement endpoint in client.Endpoints)
             {
@@ -40,10 +38,8 @@ namespace FRS.Stubs
                 }
                 host.AddServiceEndpoint(contract, new BasicHttpBinding(endpoint.BindingConfiguration), endpoint.Address);
                 host.Open();
-                hosts.Add(host);
                 Console.WriteLine(endpoint.Name + " 替身节点已启动：" + endpoint.Address);
             }
-            return hosts;
         }
 
         /// <summary>
