@@ -311,12 +311,12 @@ namespace FRS.CC
                 response.ErrorMessage = "参数错误";
                 return response;
             }
-            // Only hostA is used for a feature node. hostB, taken from the feature node index, is
-            // used to reach a compute node to fetch the enrolled feature for Id.
+            // Only hostA is used for a feature node. hostB is the compute node that Keys records
+            // for Id; an Id not in Keys goes to the compute node the next feature node index names.
             ToolServer.GetFcServerIndex();
             string hostA = ToolServer.fcIndex.ToString();
             ToolServer.GetFcServerIndex();
-            string hostB = ToolServer.fcIndex.ToString();
+            string hostB = ToolServer.GetKeyServerIndex(Id) ?? ToolServer.fcIndex.ToString();
             float[] featureA = null;
             float[] featureB = null;
             Task taskA = Task.Factory.StartNew(() =>

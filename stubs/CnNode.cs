@@ -15,9 +15,6 @@ namespace FRS.Stubs
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class CnNode : ICNService
     {
-        /// <summary>本替身的全部计算节点，供 GetFeature 查找</summary>
-        public static readonly List<CnNode> All = new List<CnNode>();
-
         private readonly ConcurrentDictionary<string, Template> templates = new ConcurrentDictionary<string, Template>();
 
         /// <summary>
@@ -70,13 +67,12 @@ namespace FRS.Stubs
         }
 
         /// <summary>
-        /// 从持有该档案的任一节点取特征，不存在时返回null
+        /// 从本节点取档案特征，不存在时返回null
         /// </summary>
         public float[] GetFeature(string Id)
         {
-            Template template = null;
-            CnNode node = All.FirstOrDefault(m => m.templates.TryGetValue(Id, out template));
-            return node == null ? null : ToFloat(template.Feature);
+            Template template;
+            return templates.TryGetValue(Id, out template) ? ToFloat(template.Feature) : null;
         }
 
         private static float[] ToFloat(byte[] bytes)

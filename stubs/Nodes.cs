@@ -31,9 +31,7 @@ namespace FRS.Stubs
                 }
                 else
                 {
-                    CnNode node = new CnNode();
-                    CnNode.All.Add(node);
-                    host = new ServiceHost(node);
+                    host = new ServiceHost(new CnNode());
                     contract = typeof(ICNService);
                 }
                 host.AddServiceEndpoint(contract, new BasicHttpBinding(endpoint.BindingConfiguration), endpoint.Address);

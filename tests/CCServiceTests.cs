@@ -68,12 +68,14 @@ namespace FRS.CC.Tests
         public void VerifyToId_ScoresImageAgainstEnrolledCase()
         {
             Add("vid-1", 3, Image("enrolled face"));
+            Add("vid-2", 3, Image("enrolled on the next node"));
 
             VerifyResopnse same = new CCService().VerifyToId(Image("enrolled face"), "vid-1");
-            VerifyResopnse other = new CCService().VerifyToId(Image("a stranger"), "vid-1");
+            VerifyResopnse other = new CCService().VerifyToId(Image("enrolled face"), "vid-2");
 
             Assert.Equal((int)CodeType.Success, same.Code);
             Assert.Equal(1, same.Score, 5);
+            Assert.Equal((int)CodeType.Success, other.Code);
             Assert.InRange(other.Score, 0.01, 0.99);
         }
 

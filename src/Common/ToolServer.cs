@@ -2,6 +2,7 @@ using FRS.Entity;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 
 namespace FRS.Common
 {
@@ -18,6 +19,18 @@ namespace FRS.Common
         public static int cnIndex;
         /// <summary>档案所在计算节点</summary>
         public static List<KeyId> Keys = new List<KeyId>();
+
+        /// <summary>
+        /// 档案所在计算节点序号，未记录时返回null
+        /// </summary>
+        public static string GetKeyServerIndex(string id)
+        {
+            lock (Keys)
+            {
+                KeyId key = Keys.FirstOrDefault(m => m.Id == id);
+                return key == null ? null : key.ServerIndex;
+            }
+        }
 
         /// <summary>
         /// 轮询下一个特征节点（1..maxIndex）
