@@ -53,10 +53,11 @@ namespace FRS.CC
             template.CaseId = request.CaseId;
             template.GroupId = request.GroupId;
             template.Feature = feature;
+            // A CaseId already in Keys goes back to the compute node recorded for it; any other
+            // CaseId goes to the next compute node.
             ToolServer.GetCnServerIndex();
-            string index = ToolServer.cnIndex.ToString();
-            // The value InsertTemplate returns is not inspected. Only an exception from the node
-            // call turns into AddTimplateFail.
+            string index = ToolServer.GetKeyServerIndex(request.CaseId) ?? ToolServer.cnIndex.ToString();
+            // A false result or an exception from the node call turns into AddTimplateFail.
             bool result = false;
             try
             {
@@ -72,14 +73,22 @@ namespace FRS.CC
                 response.ErrorMessage = "计算节点添加失败";
                 return response;
             }
+            if (!result)
+            {
+                response.Code = (int)CodeType.AddTimplateFail;
+                response.ErrorMessage = "计算节点添加失败";
+                return response;
+            }
             response.CaseId = request.CaseId;
             response.Code = (int)CodeType.Success;
             response.ErrorMessage = "建模成功";
-            // Keys records which compute node holds each CaseId, and DeleteTemplate relies on it
-            // to route the delete. A repeated CaseId keeps its first node entry even if this
-            // insert went to a different node.
-            if (!ToolServer.Keys.Any(m => m.Id == response.CaseId))
-                ToolServer.Keys.Add(new KeyId() { Id = response.CaseId, ServerIndex = index });
+            // Keys records which compute node holds each CaseId, and DeleteTemplate and VerifyToId
+            // rely on it to route their calls. A repeated CaseId was sent to its recorded node.
+            lock (ToolServer.Keys)
+            {
+                if (!ToolServer.Keys.Any(m => m.Id == response.CaseId))
+                    ToolServer.Keys.Add(new KeyId() { Id = response.CaseId, ServerIndex = index });
+            }
             return response;
         }
         /// <summary>
