@@ -106,14 +106,11 @@ namespace FRS.CC
                 response.ErrorMessage = "参数错误";
                 return response;
             }
-            string serverIndex;
+            string serverIndex = ToolServer.GetKeyServerIndex(Id);
             // Only ids recorded in Keys by AddTemplate in this process can be deleted; any other
             // id returns NotKeyId.
-            if (ToolServer.Keys.Any(m => m.Id == Id))
+            if (serverIndex != null)
             {
-                // Single throws if Keys holds more than one entry with this Id, and this call sits
-                // outside the try below.
-                serverIndex = ToolServer.Keys.Single(m => m.Id == Id).ServerIndex;
                 try
                 {
                     bool result = false;
@@ -121,8 +118,16 @@ namespace FRS.CC
                     {
                         result = m.DeleteTemplate(Id);
                     }, serverIndex);
-                    // Success is reported whenever the node call does not throw, whatever
-                    // DeleteTemplate returned.
+                    // A false result keeps the Keys entry and reports DeleteTimplateFail. On success
+                    // the entry is removed, so the Id can be added again.
+                    if (!result)
+                    {
+                        response.Code = (int)CodeType.DeleteTimplateFail;
+                        response.ErrorMessage = "计算节点删除失败";
+                        return response;
+                    }
+                    lock (ToolServer.Keys)
+                        ToolServer.Keys.RemoveAll(m => m.Id == Id);
                     response.Code = (int)CodeType.Success;
                     response.ErrorMessage = "删除成功";
                     return response;

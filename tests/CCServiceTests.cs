@@ -45,11 +45,12 @@ namespace FRS.CC.Tests
         public void DeleteTemplate_RemovesFromItsNode()
         {
             Add("del-1", 2, Image("delete me"));
+            Assert.Equal((int)CodeType.Success, Add("del-1", 2, Image("delete me")).Code);
 
             Assert.Equal((int)CodeType.Success, new CCService().DeleteTemplate("del-1").Code);
-            VerifyResopnse after = new CCService().VerifyToId(Image("delete me"), "del-1");
-            Assert.Equal((int)CodeType.FaceError, after.Code);
-            Assert.Equal("B未找到人脸", after.ErrorMessage);
+            IdentifyResopnse after = new CCService().Identify(Image("delete me"), 0.999f, 50, new CaseProperty() { GroupId = "*" });
+            Assert.DoesNotContain(after.Matches, m => m.CaseId == "del-1");
+            Assert.Equal((int)CodeType.NotKeyId, new CCService().DeleteTemplate("del-1").Code);
         }
 
         [Fact]
