@@ -39,7 +39,7 @@ namespace FRS.CC
             ToolServer.GetFcServerIndex();
             string fcServerIndex = ToolServer.fcIndex.ToString();
             byte[] feature = null;
-            WcfClient.UserServiceFC<IFCService>(m =>
+            WcfClient.UseServiceFC<IFCService>(m =>
             {
                 feature = m.GetByteFeature(request.Img);
             }, fcServerIndex);
@@ -61,7 +61,7 @@ namespace FRS.CC
             bool result = false;
             try
             {
-                WcfClient.UserServiceCN<ICNService>(m =>
+                WcfClient.UseServiceCN<ICNService>(m =>
                 {
                     result = m.InsertTemplate(template);
                 }, index);
@@ -114,7 +114,7 @@ namespace FRS.CC
                 try
                 {
                     bool result = false;
-                    WcfClient.UserServiceCN<ICNService>(m =>
+                    WcfClient.UseServiceCN<ICNService>(m =>
                     {
                         result = m.DeleteTemplate(Id);
                     }, serverIndex);
@@ -173,14 +173,14 @@ namespace FRS.CC
             float[] featureB = null;
             Task taskA = Task.Factory.StartNew(() =>
             {
-                WcfClient.UserServiceFC<IFCService>(m =>
+                WcfClient.UseServiceFC<IFCService>(m =>
                 {
                     featureA = m.GetFloatFeature(imgA);
                 }, hostA);
             });
             Task taskB = Task.Factory.StartNew(() =>
             {
-                WcfClient.UserServiceFC<IFCService>(m =>
+                WcfClient.UseServiceFC<IFCService>(m =>
                 {
                     featureB = m.GetFloatFeature(imgB);
                 }, hostB);
@@ -205,7 +205,7 @@ namespace FRS.CC
             ToolServer.GetCnServerIndex();
             string index = ToolServer.cnIndex.ToString();
             double score = 0;
-            WcfClient.UserServiceCN<ICNService>(m =>
+            WcfClient.UseServiceCN<ICNService>(m =>
             {
                 score = m.Verify(featureA, featureB);
             }, index);
@@ -262,7 +262,7 @@ namespace FRS.CC
             ToolServer.GetFcServerIndex();
             string hostA = ToolServer.fcIndex.ToString();
             float[] feature = null;
-            WcfClient.UserServiceFC<IFCService>(m =>
+            WcfClient.UseServiceFC<IFCService>(m =>
             {
                 feature = m.GetFloatFeature(img);
             }, hostA);
@@ -279,7 +279,7 @@ namespace FRS.CC
             Parallel.For(1, ToolServer.maxIndex + 1, item =>
              {
                  IdentifyResopnse response_CN = null;
-                 WcfClient.UserServiceCN<ICNService>(m =>
+                 WcfClient.UseServiceCN<ICNService>(m =>
                  {
                      response_CN = m.Identify(feature, threshold, maxMatches, dataAttributes);
 
@@ -335,14 +335,14 @@ namespace FRS.CC
             float[] featureB = null;
             Task taskA = Task.Factory.StartNew(() =>
             {
-                WcfClient.UserServiceFC<IFCService>(m =>
+                WcfClient.UseServiceFC<IFCService>(m =>
                 {
                     featureA = m.GetFloatFeature(img);
                 }, hostA);
             });
             Task taskB = Task.Factory.StartNew(() =>
             {
-                WcfClient.UserServiceCN<ICNService>(m =>
+                WcfClient.UseServiceCN<ICNService>(m =>
                 {
                     featureB = m.GetFeature(Id);
                 }, hostB);
@@ -367,7 +367,7 @@ namespace FRS.CC
             ToolServer.GetCnServerIndex();
             string index = ToolServer.cnIndex.ToString();
             double score = 0;
-            WcfClient.UserServiceCN<ICNService>(m =>
+            WcfClient.UseServiceCN<ICNService>(m =>
             {
                 score = m.Verify(featureA, featureB);
             }, index);

@@ -13,9 +13,9 @@ namespace FRS.Common
         /// </summary>
         /// <param name="action">调用内容</param>
         /// <param name="index">节点序号</param>
-        public static void UserServiceFC<T>(Action<T> action, string index)
+        public static void UseServiceFC<T>(Action<T> action, string index)
         {
-            UserService(action, "FC" + index);
+            UseService(action, "FC" + index);
         }
 
         /// <summary>
@@ -23,15 +23,15 @@ namespace FRS.Common
         /// </summary>
         /// <param name="action">调用内容</param>
         /// <param name="index">节点序号</param>
-        public static void UserServiceCN<T>(Action<T> action, string index)
+        public static void UseServiceCN<T>(Action<T> action, string index)
         {
-            UserService(action, "CN" + index);
+            UseService(action, "CN" + index);
         }
 
         /// <summary>
         /// 按 App.config 的客户端终结点打开通道、调用并关闭；出错时中止通道并抛出
         /// </summary>
-        private static void UserService<T>(Action<T> action, string endpointName)
+        private static void UseService<T>(Action<T> action, string endpointName)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(endpointName);
             T channel = factory.CreateChannel();
